@@ -1,0 +1,14 @@
+namespace Crawler
+{
+	/// <summary>
+	/// Where a filter rule sits relative to the robots.txt rule.
+	/// </summary>
+	enum FilterRulePosition
+	{
+		First,
+		BeforeRobotsTxt,
+		RobotsTxt,
+		AfterRobotsTxt,
+		Last
+	}
+}

@@ -1,0 +1,11 @@
+namespace Crawler
+{
+	/// <summary>
+	/// Whether a parser is busy parsing or ready for more work.
+	/// </summary>
+	enum ParserStatus
+	{
+		Parsing,
+		Ready
+	}
+}

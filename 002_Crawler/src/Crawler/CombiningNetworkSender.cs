@@ -1,0 +1,70 @@
+using System;
+
+namespace Crawler
+{
+    /// <summary>
+    /// Collects items and sends them in batches of maximumElementCount (20) through the embedded
+    /// sender.
+    /// </summary>
+    public class CombiningNetworkSender<T>
+        : GenericMultiConsumer<T>
+    {
+        [EmbeddedComponent]
+        NetworkSender sender = null;
+
+        int elements = 0;
+        T[] items = new T[maximumElementCount];
+        const int maximumElementCount = 20;
+
+        public Uri ReplyAddress
+        {
+            get
+            {
+                return this.sender.ReplyAddress;
+            }
+            set
+            {
+                this.sender.ReplyAddress = value;
+            }
+        }
+
+        protected override void Consume(T item)
+        {
+            // The lock keeps the buffer and its count consistent when several threads consume at
+            // once.
+            lock (this.items)
+            {
+                this.items[this.elements] = item;
+
+                // When the buffer is full, the whole array is sent and the count is reset, so the
+                // next item overwrites slot 0.
+                if (++this.elements >= maximumElementCount)
+                {
+                    this.sender.Send(this.items);
+                    this.elements = 0;
+                }
+            }
+        }
+
+        public override void Dispose()
+        {
+            if (this.sender != null)
+            {
+                this.sender.Dispose();
+            }
+            
+            base.Dispose();
+        }
+    }
+    /// <summary>
+    /// Uri version of the batching sender. Its attributes name Uri as both the input and the output
+    /// type.
+    /// </summary>
+    [OutputProducer(typeof(Uri))]
+    [InputConsumer(typeof(Uri))]
+    public class CombiningNetworkUriSender
+        : CombiningNetworkSender<Uri>
+    {
+
+    }
+}

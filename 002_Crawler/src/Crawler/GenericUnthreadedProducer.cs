@@ -1,0 +1,17 @@
+namespace Crawler
+{
+	public class GenericUnthreadedProducer<T>
+	{
+		IOutputConnector<T> queue;
+
+		public GenericUnthreadedProducer(IOutputConnector<T> connector)
+		{
+			queue = connector;
+		}
+
+		public void Produce(T item)
+		{
+			queue.Produce(item);
+		}
+	}
+}
