@@ -16,6 +16,15 @@ namespace Crawler
         T[] items = new T[maximumElementCount];
         const int maximumElementCount = 20;
 
+        [OutputConnectorBindingProperty]
+        public Uri RemoteConnector
+        {
+            set
+            {
+                this.sender.RemoteConnector = value;
+            }
+        }
+
         public Uri ReplyAddress
         {
             get

@@ -396,6 +396,39 @@ namespace Crawler
 		}
 
 		/// <summary>
+		/// Assigns a value to a field or a property, public or not.
+		/// </summary>
+		/// <param name="memberInfo">Field or property info.</param>
+		/// <param name="self">Object instance.</param>
+		/// <param name="value">Value.</param>
+		public static void SetFieldOrPropertyValue(this MemberInfo memberInfo, object self, object value)
+		{
+			if (memberInfo is FieldInfo)
+			{
+				((FieldInfo)memberInfo).SetValue(self, value);
+			}
+			else
+			{
+				((PropertyInfo)memberInfo).GetSetMethod(true).Invoke(self, new object[] { value });
+			}
+		}
+
+		/// <summary>
+		/// Reads the value of a field or a property, public or not.
+		/// </summary>
+		/// <param name="memberInfo">Field or property info.</param>
+		/// <param name="self">Object instance.</param>
+		/// <returns>Value.</returns>
+		public static object GetFieldOrPropertyValue(this MemberInfo memberInfo, object self)
+		{
+			if (memberInfo is FieldInfo)
+			{
+				return ((FieldInfo)memberInfo).GetValue(self);
+			}
+			return ((PropertyInfo)memberInfo).GetGetMethod(true).Invoke(self, null);
+		}
+
+		/// <summary>
 		/// Gets a property derived from a type or from one of its base classes.
 		/// This method is probably not needed, as Property.GetProperty() allows
 		/// retrieving private properties from the base class as of .NET Framework 2.0.

@@ -48,6 +48,8 @@ namespace Crawler
 
 			configuration = SingletonConfiguration.Import(configurationFilename);
 			Logging.WriteInitEnd(true);
+			if (configuration.Logging != null && configuration.Logging.Enabled)
+				Logging.Redirect(configuration.Logging.FileName);
 			
 			CrawlerSetupDescription setup = topology.Import(setupFilename);
 			topology.InstantiateAndBind(setup);
