@@ -67,6 +67,7 @@ namespace Crawler
                 "section is compulsory.");
             }
             // Now call subsections' validation routines
+            processConfiguration.Validate();
             if (loggingConfiguration != null)
             {
                 loggingConfiguration.Validate();

@@ -36,16 +36,39 @@ namespace Crawler
 			settings.XmlResolver = null;
 
 			CrawlerSetupDescription setup;
-			using (Stream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
-			using (XmlReader reader = XmlReader.Create(stream, settings))
+			try
 			{
-				setup = (CrawlerSetupDescription) deserializer.Deserialize(reader);
+				using (Stream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
+				using (XmlReader reader = XmlReader.Create(stream, settings))
+				{
+					setup = (CrawlerSetupDescription) deserializer.Deserialize(reader);
+				}
+			}
+			catch (Exception)
+			{
+				Logging.WriteInitEnd(false);
+				throw;
 			}
 			Logging.WriteInitEnd(true);
 			return setup;
 		}
 
 		public void InstantiateAndBind(CrawlerSetupDescription setup)
+		{
+			try
+			{
+				InstantiateProviders(setup);
+				InstantiateConnectors(setup);
+				InstantiateComponents(setup);
+			}
+			catch (Exception)
+			{
+				Logging.WriteInitEnd(false);
+				throw;
+			}
+		}
+
+		private void InstantiateProviders(CrawlerSetupDescription setup)
 		{
 			Logging.WriteInitBegin("Instantiating providers...");
 			foreach (ProviderDescription description in setup.Providers)
@@ -57,7 +80,10 @@ namespace Crawler
 				providers.Add(description.Identifier, provider);
 			}
 			Logging.WriteInitEnd(true);
+		}
 
+		private void InstantiateConnectors(CrawlerSetupDescription setup)
+		{
 			Logging.WriteInitBegin("Instantiating connectors...");
 			foreach (ConnectorDescription description in setup.Connectors)
 			{
@@ -67,7 +93,10 @@ namespace Crawler
 				connectors.Add(description.Identifier, connector);
 			}
 			Logging.WriteInitEnd(true);
+		}
 
+		private void InstantiateComponents(CrawlerSetupDescription setup)
+		{
 			Logging.WriteInitBegin("Instantiating components...");
 			foreach (ComponentDescription description in setup.Components)
 			{
