@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
-using ExceptionHandling;
 
 namespace Crawler {
 ////////////////////////////////////////////////////////////////////////

@@ -40,7 +40,7 @@ internal class GenericEventQueue<SubjectType>: SimpleConsumer<Pair<TimeSpan,Subj
 			// Disabled first so the repeating timer cannot fire again while the queue is
 			// re-examined.
 			timer.Enabled=false;
-			eventQueue.Remove(nextEventSubject);
+			// SetTimer sends the subject that is due and re-arms for the next one.
 			SetTimer();
 		}
 	}

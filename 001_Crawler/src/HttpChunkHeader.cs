@@ -36,6 +36,16 @@ namespace Crawler
 
 		public override string Value
 		{
+			get
+			{
+				// The size in hexadecimal, then each extension as "; name=value".
+				string value = size.ToString("x");
+				foreach (KeyValuePair<string, string> extension in extensions)
+				{
+					value += string.Format("; {0}={1}", extension.Key, extension.Value);
+				}
+				return value;
+			}
 			set
 			{
 				// Trailing whitespace, such as the line's CR/LF, is trimmed before matching. A

@@ -136,10 +136,10 @@ namespace Crawler
 			QueuedPages++;
 
 			// A pending host keeps its URLs pending whatever the rules say. Otherwise the host's
-			// filter rules decide between queued and filtered.
+			// filter rules decide between queued and skipped.
 			urlState = host.Pending ? UrlState.Pending :
 				host.Settings.FilterRules.Match(url) ?
-				UrlState.Queued : UrlState.Filtered;
+				UrlState.Queued : UrlState.Skipped;
 						
 			urlQueueProvider.Enqueue(url, referrerId, host.Id,
 				host.Settings.Priority, urlState);

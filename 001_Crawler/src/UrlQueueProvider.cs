@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using ExceptionHandling;
 
 namespace Crawler {
 //////////////////////////////////////////////////////////////////////////
@@ -85,11 +84,19 @@ class UrlQueueProvider : AutoDisposingProvider, IUrlQueueProvider, IUrlQueueSize
 	}
 
 	private UrlCounter IncDownloadQueueSize(int hostId,Priority priority) {
-		return null;
+		lock (queueSize) {
+			if(!queueSize.ContainsKey(hostId)) queueSize[hostId]=new UrlCounter();
+			queueSize[hostId].Increase(priority);
+			return queueSize[hostId];
+		}
 	}
 
 	private UrlCounter DecDownloadQueueSize(int hostId,Priority priority) {
-		return null;
+		lock (queueSize) {
+			if(!queueSize.ContainsKey(hostId)) queueSize[hostId]=new UrlCounter();
+			queueSize[hostId].Decrease(priority);
+			return queueSize[hostId];
+		}
 	}
 	#endregion
 

@@ -79,6 +79,14 @@ namespace Crawler
 				ApplyItems(provider, description.Items);
 				providers.Add(description.Identifier, provider);
 			}
+			// Once all exist, each provider is bound to the providers it names and initialized,
+			// in the order of the setup.
+			foreach (ProviderDescription description in setup.Providers)
+			{
+				GenericProvider provider = Find(providers, description.Identifier);
+				BindProviders(provider, description.Providers);
+				provider.Initialize();
+			}
 			Logging.WriteInitEnd(true);
 		}
 
@@ -107,12 +115,7 @@ namespace Crawler
 					CreateEmbeddedComponents(component);
 					ApplyItems(component, description.Items);
 
-					foreach (ProviderBinding binding in description.Providers)
-					{
-						if (!binding.ProviderUri.Local)
-							throw new CrawlerException(string.Format("Remote provider {0} is not supported.", binding.Provider));
-						component.BindProvider(Find(providers, binding.ProviderUri.LocalName), binding.Role);
-					}
+					BindProviders(component, description.Providers);
 					foreach (ConnectorBinding binding in description.Inputs)
 					{
 						if (binding.ConnectorUri.Local)
@@ -150,6 +153,16 @@ namespace Crawler
 		private static object CreateInstance(string typeName)
 		{
 			return Activator.CreateInstance(ReflectionServices.GetType(typeName), true);
+		}
+
+		private void BindProviders(GenericBase unit, List<ProviderBinding> bindings)
+		{
+			foreach (ProviderBinding binding in bindings)
+			{
+				if (!binding.ProviderUri.Local)
+					throw new CrawlerException(string.Format("Remote provider {0} is not supported.", binding.Provider));
+				unit.BindProvider(Find(providers, binding.ProviderUri.LocalName), binding.Role);
+			}
 		}
 
 		private static void ApplyItems(object target, List<PropertyItem> items)

@@ -93,6 +93,7 @@ namespace Crawler
 		private string typeName;
 		private string connectionString;
 		private List<PropertyItem> items = new List<PropertyItem>();
+		private List<ProviderBinding> providers = new List<ProviderBinding>();
 
 		[XmlAttribute("id")]
 		public string Identifier
@@ -119,6 +120,15 @@ namespace Crawler
 		public List<PropertyItem> Items
 		{
 			get { return items; }
+		}
+
+		/// <summary>
+		/// The providers this provider draws on.
+		/// </summary>
+		[XmlElement("Provider")]
+		public List<ProviderBinding> Providers
+		{
+			get { return providers; }
 		}
 	}
 
