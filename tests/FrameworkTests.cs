@@ -23,11 +23,34 @@ namespace Crawler.Tests
 			return topology;
 		}
 
-		internal static Connector<Uri> Queue(Topology topology, string name)
+		internal static Connector<T> Queue<T>(Topology topology, string name)
 		{
 			IConnectorBase connector;
 			Assert.True(topology.Connectors.TryGetFirstValue(name, out connector));
-			return (Connector<Uri>) connector;
+			return (Connector<T>) connector;
+		}
+
+		/// <summary>
+		/// Takes count items from a connector, failing after a timeout.
+		/// </summary>
+		internal static List<T> Take<T>(Topology topology, string name, int count)
+		{
+			Connector<T> connector = Queue<T>(topology, name);
+			List<T> items = new List<T>();
+			Thread reader = new Thread(() =>
+			{
+				T item;
+				while (items.Count < count && connector.Consume(out item))
+					items.Add(item);
+			});
+			reader.Start();
+			if (!reader.Join(20000))
+			{
+				connector.Shutdown();
+				reader.Join();
+				Assert.Fail(string.Format("{0} of {1} items arrived at {2}", items.Count, count, name));
+			}
+			return items;
 		}
 
 		internal static void Shutdown(Topology topology)
@@ -49,7 +72,7 @@ namespace Crawler.Tests
 				"<Provider id='uriProvider' type='Crawler.UriProvider, CrawlerTest' />");
 
 			Assert.Equal(1, topology.Providers.GetValueCount("uriProvider"));
-			Connector<Uri> uris = Queue(topology, "uris");
+			Connector<Uri> uris = Queue<Uri>(topology, "uris");
 			Assert.Equal(5, uris.VacantSlots);
 			Assert.Equal(3, uris.BulkQuantity);
 
@@ -165,9 +188,9 @@ namespace Crawler.Tests
 				"<Connector id='left' type='System.Uri, System' /><Connector id='right' type='System.Uri, System' /><Connector id='result' type='System.Uri, System' />");
 			topology.Start();
 			foreach (Uri uri in Left)
-				TopologyTests.Queue(topology, "left").Produce(uri);
+				TopologyTests.Queue<Uri>(topology, "left").Produce(uri);
 			foreach (Uri uri in Right)
-				TopologyTests.Queue(topology, "right").Produce(uri);
+				TopologyTests.Queue<Uri>(topology, "right").Produce(uri);
 			return topology;
 		}
 
@@ -175,7 +198,7 @@ namespace Crawler.Tests
 		public void SelectorFilterAlternatesBetweenItsInputs()
 		{
 			Topology topology = StartTwoInputFilter("Crawler.SelectorFilter");
-			Assert.Equal(new[] { Left[0], Right[1] }, Take(TopologyTests.Queue(topology, "result"), 2));
+			Assert.Equal(new[] { Left[0], Right[1] }, Take(TopologyTests.Queue<Uri>(topology, "result"), 2));
 			TopologyTests.Shutdown(topology);
 		}
 
@@ -183,8 +206,8 @@ namespace Crawler.Tests
 		public void DerivedMergingFilterProducesBothInputsAndClearsItsList()
 		{
 			Topology topology = StartTwoInputFilter("Crawler.DerivedMergingFilter");
-			Assert.Equal(new[] { Left[0], Right[0], Left[1], Right[1] }, Take(TopologyTests.Queue(topology, "result"), 4));
-			Assert.Equal(0, TopologyTests.Queue(topology, "result").OccupiedSlots);
+			Assert.Equal(new[] { Left[0], Right[0], Left[1], Right[1] }, Take(TopologyTests.Queue<Uri>(topology, "result"), 4));
+			Assert.Equal(0, TopologyTests.Queue<Uri>(topology, "result").OccupiedSlots);
 			TopologyTests.Shutdown(topology);
 		}
 
@@ -196,11 +219,11 @@ namespace Crawler.Tests
 				"<Component id='pseudo' type='Crawler.PseudoUriGenerator, CrawlerTest'><Input connector='reference:stimuli' /><Output connector='reference:out' /></Component>",
 				"<Connector id='in' type='System.Uri, System' /><Connector id='stimuli' type='System.Uri, System' /><Connector id='out' type='System.Uri, System' />");
 			topology.Start();
-			Connector<Uri> output = TopologyTests.Queue(topology, "out");
+			Connector<Uri> output = TopologyTests.Queue<Uri>(topology, "out");
 			Thread.Sleep(200);
 			Assert.Equal(0, output.OccupiedSlots);
 
-			TopologyTests.Queue(topology, "in").Produce(Left[0]);
+			TopologyTests.Queue<Uri>(topology, "in").Produce(Left[0]);
 			List<Uri> generated = Take(output, 3);
 			Assert.All(generated, uri => Assert.EndsWith(".example.com", uri.Host));
 			TopologyTests.Shutdown(topology);

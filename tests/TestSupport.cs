@@ -91,3 +91,40 @@ namespace Crawler.Tests
 		}
 	}
 }
+
+namespace Crawler.Tests
+{
+	/// <summary>
+	/// The crawler database of the README (role, password and database crawler on localhost).
+	/// </summary>
+	public static class Database
+	{
+		public const string ConnectionString = "Host=localhost;Username=crawler;Password=crawler;Database=crawler";
+
+		public static object Scalar(string sql)
+		{
+			using (Npgsql.NpgsqlConnection connection = new Npgsql.NpgsqlConnection(ConnectionString))
+			{
+				connection.Open();
+				return new Npgsql.NpgsqlCommand(sql, connection).ExecuteScalar();
+			}
+		}
+
+		/// <summary>
+		/// Empties the client's tables, and the queue sizes the URL queue provider keeps for the
+		/// whole process.
+		/// </summary>
+		public static void ResetClient()
+		{
+			Scalar("TRUNCATE urls, hosts, host_settings RESTART IDENTITY");
+			typeof(UrlQueueProvider).GetField("queueSize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		}
+
+		public static string ClientProviders =
+			"<Provider id='database' type='Crawler.ClientDataProvider, CrawlerClient' connectionString='" + ConnectionString + "' />" +
+			"<Provider id='hosts' type='Crawler.CachedHostProvider, CrawlerClient'><Provider provider='reference:database' /></Provider>" +
+			"<Provider id='urls' type='Crawler.SimpleUrlProvider, CrawlerClient'><Provider provider='reference:database' /></Provider>" +
+			"<Provider id='urlQueue' type='Crawler.UrlQueueProvider, CrawlerClient'><Provider provider='reference:database' />" +
+			"<Provider role='urltable' provider='reference:urls' /></Provider>";
+	}
+}
