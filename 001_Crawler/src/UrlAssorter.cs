@@ -166,14 +166,14 @@ namespace Crawler
 			set
 			{
 				Host host;
-				bool hostCreated;
+				bool hostExisting;
 				
-				host = hostProvider.FindOrCreateHost(value, out hostCreated);
+				host = hostProvider.FindOrCreateHost(value, out hostExisting);
 
 				// A URL whose host the provider does not return is dropped.
 				if (host != null)
 				{
-					if (hostCreated)
+					if (!hostExisting)
 					{
 						UriBuilder url;
 						
