@@ -58,8 +58,8 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 	}
 
 	/// <summary>
-	/// Hook for derived providers to fold several names into one key. Name lookups go through it,
-	/// but AddHostToCache stores FullHostName as it is.
+	/// Hook for derived providers to fold several names into one key. Name lookups and
+	/// AddHostToCache both go through it.
 	/// </summary>
 	protected virtual string GetCacheKeyForHostName(string hostName) {
 		return hostName;
@@ -95,7 +95,7 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 	private void AddHostToCache(Host host) {
 		if(!activeHostsById.ContainsKey(host.Id)) {
 			activeHostsById[host.Id]=host;
-			activeHostsByName[host.FullHostName]=host;
+			activeHostsByName[GetCacheKeyForHostName(host.FullHostName)]=host;
 		}
 	}
 
@@ -218,7 +218,7 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 			// The Dictionary indexer throws KeyNotFoundException for an id that is not cached.
 			string host = activeHostsById[id].FullHostName;
 			activeHostsById.Remove(id);
-			activeHostsByName.Remove(host);
+			activeHostsByName.Remove(GetCacheKeyForHostName(host));
 		}
 	}
 
