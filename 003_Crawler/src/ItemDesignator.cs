@@ -42,7 +42,8 @@ namespace Crawler
 
         public void TryStart()
         {
-            if (clientDictionary.Count >= minimumClientCount)
+            // Clients joining once the designator runs do not start it again.
+            if (componentThreadState != ComponentThreadState.Running && clientDictionary.Count >= minimumClientCount)
             {
                 Logging.WriteStatus("Initial client number threshold reached.");
                 Start();

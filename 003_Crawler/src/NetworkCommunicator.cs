@@ -94,7 +94,7 @@ namespace Crawler
 
         protected override void Execute()
         {
-            while (componentThreadState == ComponentThreadState.Executing)
+            while (componentThreadState == ComponentThreadState.Running)
             {
                 TcpClient tcpClient = listener.AcceptTcpClient();
                 NetworkStream stream = tcpClient.GetStream();

@@ -28,7 +28,7 @@ namespace Crawler
         protected override T Produce()
         {
             if (receiverQueue.Count > 0) return receiverQueue.Dequeue();
-            while ((receiverQueue.Count == 0) && (componentThreadState == ComponentThreadState.Executing))
+            while ((receiverQueue.Count == 0) && (componentThreadState == ComponentThreadState.Running))
             {
                 if (proxy.Client != null)
                 {

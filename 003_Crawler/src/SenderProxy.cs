@@ -73,7 +73,7 @@ namespace Crawler
 
         protected override void Execute()
         {
-            while (componentThreadState == ComponentThreadState.Executing)
+            while (componentThreadState == ComponentThreadState.Running)
             {
                 itemsAvailableEvent.WaitOne();
                 if (senderQueue.Count >= batchSize)
