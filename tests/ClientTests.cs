@@ -24,7 +24,15 @@ namespace Crawler.Tests
 					Directory.CreateDirectory(Path.GetDirectoryName(path));
 					File.WriteAllText(path, files[i + 1]);
 				}
-				ProcessStartInfo start = new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1");
+				// Python's http.server, except that /error answers a chunked 500 with no Content-Length.
+				File.WriteAllText(Folder + ".py", "import http.server, sys\n" +
+					"class Handler(http.server.SimpleHTTPRequestHandler):\n" +
+					"    def do_GET(self):\n" +
+					"        if self.path != '/error': return super().do_GET()\n" +
+					"        self.send_response(500); self.send_header('Transfer-Encoding', 'chunked'); self.end_headers()\n" +
+					"        self.wfile.write(b'4\\r\\nfail\\r\\n0\\r\\n\\r\\n')\n" +
+					"http.server.ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()\n");
+				ProcessStartInfo start = new ProcessStartInfo("python3", "\"" + Folder + ".py\" " + port);
 				start.WorkingDirectory = Folder;
 				start.UseShellExecute = false;
 				start.RedirectStandardError = true;
@@ -39,6 +47,7 @@ namespace Crawler.Tests
 				server.Kill();
 				server.WaitForExit();
 				Directory.Delete(Folder, true);
+				File.Delete(Folder + ".py");
 			}
 		}
 
@@ -64,7 +73,7 @@ namespace Crawler.Tests
 			using (new Site(18000,
 				"robots.txt", "User-agent: *\nDisallow: /private\n",
 				"index.html", "<a href='a.html'>A</a><a href='b.html'>B</a><a href='private/secret.html'>S</a>" +
-					"<a href='missing.html'>M</a><a href='http://elsewhere.example:18000/page.html'>E</a>",
+					"<a href='missing.html'>M</a><a href='error'>F</a><a href='http://elsewhere.example:18000/page.html'>E</a>",
 				"a.html", "<a href='index.html'>home</a><a href='c.html'>C</a>",
 				"b.html", "<a href='a.html'>A</a><a href='c.html#part'>C</a>",
 				"c.html", "<a href='b.html'>B</a>",
@@ -73,7 +82,7 @@ namespace Crawler.Tests
 				Seed(site, "index.html");
 				using (RunningProgram client = new RunningProgram("001_Crawler", "CrawlerClient.exe"))
 				{
-					client.WaitFor(60, "Parsed: " + site + "/c.html", "Download failed (404): " + site + "/missing.html");
+					client.WaitFor(60, "Parsed: " + site + "/c.html", "Download failed (404): " + site + "/missing.html", "Download failed (500): " + site + "/error");
 					client.WaitFor(30, line => line.Contains("[externalSender] Transmission failure"), "the external link leaving");
 					System.Threading.Thread.Sleep(2000);
 					string[] downloads = client.Lines.Where(line => line.Contains("Download started")).ToArray();
@@ -82,14 +91,16 @@ namespace Crawler.Tests
 					Assert.Equal(1, downloads.Count(line => line.EndsWith("/a.html")));
 					Assert.Equal(1, downloads.Count(line => line.EndsWith("/c.html")));
 					Assert.Equal(3, downloads.Count(line => line.EndsWith("/missing.html")));
+					Assert.Equal(3, downloads.Count(line => line.EndsWith("/error")));
 					Assert.DoesNotContain(downloads, line => line.Contains("private"));
-					Assert.Contains(client.Lines, line => line.Contains("1 external urls out of 5"));
+					Assert.Contains(client.Lines, line => line.Contains("1 external urls out of 6"));
 				}
 				Assert.Equal("2/0", State(site + "/robots.txt"));
 				Assert.Equal("2/0", State(site + "/index.html"));
 				Assert.Equal("2/0", State(site + "/c.html"));
 				Assert.Equal("4/0", State(site + "/private/secret.html"));
 				Assert.Equal("3/3", State(site + "/missing.html"));
+				Assert.Equal("3/3", State(site + "/error"));
 				Assert.Null(State("http://elsewhere.example:18000/page.html"));
 			}
 		}

@@ -51,5 +51,17 @@ namespace Crawler.Tests
 			Assert.False(rules.Match(new Uri("http://site.example/~user/x")));
 			Assert.True(rules.Match(new Uri("http://site.example/index.html")));
 		}
+
+		[Theory]
+		[InlineData("")]
+		[InlineData("User-agent: *\nDisallow:\n")]
+		[InlineData("User-agent: BadBot\nDisallow: /\n")]
+		public void RobotsTxtWithNothingForUsYieldsAnEmptyRuleSet(string content)
+		{
+			// The empty rule set still reaches the assorter, which releases the host with it.
+			ParsedUrlFilterRules rules = Run<ParsedUrlFilterRules>("RobotsTxtParser", "ParsedUrlFilterRules", Document("http://site.example/robots.txt", content)).Single();
+			Assert.Equal(0, rules.Count);
+			Assert.True(rules.Match(new Uri("http://site.example/index.html")));
+		}
 	}
 }

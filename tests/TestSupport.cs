@@ -78,7 +78,11 @@ namespace Crawler.Tests
 
 		public bool WaitForExit(int seconds)
 		{
-			return process.WaitForExit(seconds * 1000);
+			if (!process.WaitForExit(seconds * 1000))
+				return false;
+			// The overload without a timeout also waits for the readers to take the last lines.
+			process.WaitForExit();
+			return true;
 		}
 
 		public void Dispose()

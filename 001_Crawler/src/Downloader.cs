@@ -107,7 +107,7 @@ class Downloader: SynchronousComplexFilter {
 			// The document doubles as the statistics output.
 			statistics=doc;
 		}
-		else statistics=new DownloadStatistics(requestParams.Url,Status,response != null ? response.Headers.ContentLength.Length : 0,startTime);
+		else statistics=new DownloadStatistics(requestParams.Url,Status,response != null && response.Headers.ContentLength != null ? response.Headers.ContentLength.Length : 0,startTime);
 	}
 
 	public Uri Url {

@@ -38,7 +38,8 @@ namespace Crawler
                 }
 
                 Match ruleMatch = RuleRegex.Match(trim);
-                if (ruleMatch.Success && matchedUs)
+                // An empty path restricts nothing.
+                if (ruleMatch.Success && matchedUs && ruleMatch.Groups["path"].Value.Length > 0)
                 {
                     string ruleSign = ruleMatch.Groups["sign"].Value;
 
@@ -52,9 +53,8 @@ namespace Crawler
             }
 
             List<ParsedUrlFilterRules> ruleList = new List<ParsedUrlFilterRules>();
-            // A file with no applicable rules yields an empty list rather than an empty rule set.
-            if (rules.Count>0)
-                ruleList.Add(rules);
+            // A file with no applicable rules yields an empty rule set, which still releases the host.
+            ruleList.Add(rules);
 
             return ruleList;
         }
