@@ -106,6 +106,32 @@ namespace Crawler.Tests
 		}
 
 		[Fact]
+		public void RestartedClientGoesOnWithTheHostsItKnows()
+		{
+			Database.ResetClient();
+			const string site = "http://127.0.0.1:18000";
+			string[] files = { "robots.txt", "User-agent: *\nDisallow: /no/\n" };
+			for (int page = 1; page <= 10; page++)
+				files = files.Concat(new[] { "p" + page + ".html", "<a href='p" + (page + 1) + ".html'>next</a><a href='no/" + page + ".html'>no</a>" }).ToArray();
+			using (new Site(18000, files))
+			{
+				Seed(site, "p1.html");
+				using (RunningProgram client = new RunningProgram("001_Crawler", "CrawlerClient.exe"))
+					client.WaitFor(60, "Parsed: " + site + "/p3.html");
+				using (RunningProgram client = new RunningProgram("001_Crawler", "CrawlerClient.exe"))
+				{
+					client.WaitFor(60, "Download failed (404): " + site + "/p11.html");
+					Assert.DoesNotContain(client.Lines, line => line.Contains("Download started: " + site + "/robots.txt"));
+				}
+				for (int page = 1; page <= 10; page++)
+				{
+					Assert.Equal("2/0", State(site + "/p" + page + ".html"));
+					Assert.Equal("4/0", State(site + "/no/" + page + ".html"));
+				}
+			}
+		}
+
+		[Fact]
 		public void ClientPrintsItsUsage()
 		{
 			using (RunningProgram help = new RunningProgram("001_Crawler", "CrawlerClient.exe", "-?"))

@@ -25,8 +25,11 @@ CREATE TABLE IF NOT EXISTS urls (
 	http_status integer
 );
 
-CREATE OR REPLACE FUNCTION listQueuedHosts() RETURNS TABLE (id integer, host text) AS $$
-	SELECT h.id, h.host FROM hosts h
+-- CREATE OR REPLACE cannot change the result columns of a function loaded before.
+DROP FUNCTION IF EXISTS listQueuedHosts(), FindOrCreateHost(text);
+
+CREATE OR REPLACE FUNCTION listQueuedHosts() RETURNS TABLE (id integer, host text, pending integer) AS $$
+	SELECT h.id, h.host, h.pending FROM hosts h
 	WHERE EXISTS (SELECT 1 FROM urls u WHERE u.host_id = h.id AND u.status IN (0, 1, 5))
 	ORDER BY h.id
 $$ LANGUAGE sql;
@@ -35,13 +38,18 @@ CREATE OR REPLACE FUNCTION GetHostSettings(host text) RETURNS TABLE (settings by
 	SELECT s.settings FROM host_settings s WHERE s.host = $1
 $$ LANGUAGE sql;
 
+CREATE OR REPLACE FUNCTION SetHostSettings(host text, settings bytea) RETURNS void AS $$
+	INSERT INTO host_settings (host, settings) VALUES ($1, $2)
+	ON CONFLICT (host) DO UPDATE SET settings = EXCLUDED.settings
+$$ LANGUAGE sql;
+
 -- existing is 1 when the host was already there, 0 when this call created it.
-CREATE OR REPLACE FUNCTION FindOrCreateHost(host text) RETURNS TABLE (id integer, existing integer) AS $$
-	WITH found AS (SELECT h.id FROM hosts h WHERE h.host = $1),
+CREATE OR REPLACE FUNCTION FindOrCreateHost(host text) RETURNS TABLE (id integer, existing integer, pending integer) AS $$
+	WITH found AS (SELECT h.id, h.pending FROM hosts h WHERE h.host = $1),
 	created AS (
 		INSERT INTO hosts (host) SELECT $1 WHERE NOT EXISTS (SELECT 1 FROM found)
-		RETURNING hosts.id)
-	SELECT f.id, 1 FROM found f UNION ALL SELECT c.id, 0 FROM created c
+		RETURNING hosts.id, hosts.pending)
+	SELECT f.id, 1, f.pending FROM found f UNION ALL SELECT c.id, 0, c.pending FROM created c
 $$ LANGUAGE sql;
 
 CREATE OR REPLACE FUNCTION FindHost(host text) RETURNS TABLE (id integer, pending integer) AS $$

@@ -51,7 +51,7 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 		while(reader.Read()) {
 			int id=(int)reader["id"];
 			string host=(string)reader["host"];
-			Host h=new Host(id,new Uri(host),LoadSettings(host));
+			Host h=new Host(id,new Uri(host),((int)reader["pending"]!=0),LoadSettings(host));
 			AddHostToCache(h);
 		}
 		dataProvider.TerminateReader(reader);
@@ -87,6 +87,15 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 		}
 		dataProvider.TerminateReader(reader);
 		return settings;
+	}
+
+	private void SaveSettings(Host host) {
+		MemoryStream stream=new MemoryStream();
+		new BinaryFormatter().Serialize(stream,host.Settings);
+		ParameterCollection paramCollection=new ParameterCollection();
+		paramCollection["host"]=host.FullHostName;
+		paramCollection["settings"]=stream.ToArray();
+		dataProvider.ExecuteNonQuery("SetHostSettings",paramCollection);
 	}
 
 	/// <summary>
@@ -127,8 +136,9 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 				// Non-zero means the host row was already in the database, even though it was not
 				// cached.
 				existing=((int)reader["existing"]!=0);
+				bool pending=((int)reader["pending"]!=0);
 				dataProvider.TerminateReader(reader);
-				Host h=new Host(id,new Uri(fullName),LoadSettings(fullName));
+				Host h=new Host(id,new Uri(fullName),pending,LoadSettings(fullName));
 				AddHostToCache(h);
 				return h;
 			}
@@ -210,7 +220,11 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 		host.Pending=pending;
 		paramCollection["id"]=host.Id;
 		paramCollection["pending"]=pending ? 1 : 0;
-		lock (this) { dataProvider.ExecuteNonQuery("UpdateHost", paramCollection); }
+		lock (this) {
+			dataProvider.ExecuteNonQuery("UpdateHost", paramCollection);
+			// The settings hold the rules merged from robots.txt, so they come back with the host.
+			SaveSettings(host);
+		}
 	}
 
 	public void PassivateHost(int id) {

@@ -10,6 +10,7 @@ namespace Crawler
 	/// <summary>
 	/// Rule to filter an url by applying a simple startswith(string).
 	/// </summary>
+	[Serializable]
 	internal class SimpleUrlFilterRule : UrlFilterRule
 	{
 		/// <summary>
@@ -55,6 +56,7 @@ namespace Crawler
 	/// <summary>
 	/// Rule to filter an url using regular expressions.
 	/// </summary>
+	[Serializable]
 	internal class RegexUrlFilterRule : UrlFilterRule
 	{
 		/// <summary>
@@ -98,6 +100,7 @@ namespace Crawler
 	/// <summary>
 	/// A class that holds a set of rules with the capacity to match them.
 	/// </summary>
+	[Serializable]
 	internal class UrlFilterRules
 	{
 		private bool allowByDefault = false;
