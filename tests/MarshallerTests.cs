@@ -86,13 +86,13 @@ namespace Crawler.Tests
 				marshaller.WaitFor(10, line => marshaller.Lines.Count(l => l.Contains("Incoming connection")) == 2, "the second client");
 
 				// example.org goes to the earliest registered client with the fewest domains (a),
-				// example.com then to b; links seen before, outside the constraints, to IP
+				// example.com then to b, example.xyz (a newer top-level domain) to a; links seen before, outside the constraints, to IP
 				// literals or not http are dropped.
 				a.Send("http://www.example.org/page.html", "http://www.example.org/page.html", "http://www.example.net/excluded.html",
-					"http://127.0.0.2/literal.html", "https://www.example.org/secure.html", "http://www.example.com/a.html");
+					"http://127.0.0.2/literal.html", "https://www.example.org/secure.html", "http://www.example.com/a.html", "http://www.example.xyz/new.html");
 				marshaller.WaitFor(20, line => marshaller.Lines.Count(l => l.Contains("[Sender Proxy] Sending")) == 2, "both batches");
 				Thread.Sleep(500);
-				Assert.Equal(new[] { "http://www.example.org/page.html" }, a.Received);
+				Assert.Equal(new[] { "http://www.example.org/page.html", "http://www.example.xyz/new.html" }, a.Received);
 				Assert.Equal(new[] { "http://www.example.com/a.html" }, b.Received);
 
 				// b leaves and comes back: its domain is still its job.
@@ -123,7 +123,7 @@ namespace Crawler.Tests
 			database.RegisterGuid(first);
 			Assert.Equal(first, database.AssignJob(org));
 			Assert.Equal(first, database[org]);
-			Assert.Equal(second, database.AssignJob(new Domain("www.example.com").SecondaryDomain));
+			Assert.Equal(second, database.AssignJob(new Domain("www.example.xyz").SecondaryDomain));
 
 			// A new start clears the registry, so earlier jobs no longer count.
 			MarshallDatabase restarted = new MarshallDatabase();

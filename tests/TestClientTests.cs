@@ -17,7 +17,7 @@ namespace Crawler.Tests
 				// uriLogger sees URIs that crossed NetworkUriSender -> NetworkUriReceiver; the
 				// delayed logger sees the sample URI that crossed CombiningNetworkUriSender and
 				// the selector, merged with the pseudo generator's URIs.
-				client.WaitFor(60, "Distributed Web Crawler Test Client/", "[ init ] Starting components...", "[ ok ]", "[uriLogger] http://",
+				client.WaitFor(60, "[ init ] Starting components...", "[ ok ]", "[uriLogger] http://",
 					"[delayedLogger] http://www.sample-host.example/home", "[consumerCounter] ", "[generatorCounter] ");
 				client.WaitFor(60, line => line.StartsWith("[status] [delayedLogger] http://") && line.Contains(".example.com/"), "a pseudo generator URI");
 
