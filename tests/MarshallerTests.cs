@@ -86,8 +86,8 @@ namespace Crawler.Tests
 				marshaller.WaitFor(10, line => marshaller.Lines.Count(l => l.Contains("Incoming connection")) == 2, "the second client");
 
 				// example.org goes to the earliest registered client with the fewest domains (a),
-				// example.com then to b, example.xyz (a newer top-level domain) to a; links seen before, outside the constraints, to IP
-				// literals or not http are dropped.
+				// example.com then to b, example.xyz (a newer top-level domain) to a; links seen
+				// before, outside the constraints, to IP literals or not http are dropped.
 				a.Send("http://www.example.org/page.html", "http://www.example.org/page.html", "http://www.example.net/excluded.html",
 					"http://127.0.0.2/literal.html", "https://www.example.org/secure.html", "http://www.example.com/a.html", "http://www.example.xyz/new.html");
 				marshaller.WaitFor(20, line => marshaller.Lines.Count(l => l.Contains("[Sender Proxy] Sending")) == 2, "both batches");
