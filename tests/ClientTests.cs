@@ -109,20 +109,27 @@ namespace Crawler.Tests
 		public void RestartedClientGoesOnWithTheHostsItKnows()
 		{
 			Database.ResetClient();
-			const string site = "http://127.0.0.1:18000";
+			const string site = "http://127.0.0.1:18000", other = "http://127.0.0.1:18001";
 			string[] files = { "robots.txt", "User-agent: *\nDisallow: /no/\n" };
 			for (int page = 1; page <= 10; page++)
 				files = files.Concat(new[] { "p" + page + ".html", "<a href='p" + (page + 1) + ".html'>next</a><a href='no/" + page + ".html'>no</a>" }).ToArray();
+			// Only the last page links the other host, which is crawled to the end before the restart.
+			files[files.Length - 1] += "<a href='" + other + "/missing.html'>gone</a>";
 			using (new Site(18000, files))
+			using (new Site(18001, "robots.txt", "", "b.html", "b"))
 			{
 				Seed(site, "p1.html");
+				Seed(other, "b.html");
 				using (RunningProgram client = new RunningProgram("001_Crawler", "CrawlerClient.exe"))
-					client.WaitFor(60, "Parsed: " + site + "/p3.html");
+					client.WaitFor(60, "Parsed: " + site + "/p3.html", "Parsed: " + other + "/b.html");
 				using (RunningProgram client = new RunningProgram("001_Crawler", "CrawlerClient.exe"))
 				{
 					client.WaitFor(60, "Download failed (404): " + site + "/p11.html");
+					client.WaitFor(30, line => client.Lines.Count(printed => printed.Contains("Download failed (404): " + other + "/missing.html")) >= 3, "three failures of the other host's missing page");
+					System.Threading.Thread.Sleep(1000);
 					Assert.DoesNotContain(client.Lines, line => line.Contains("Download started: " + site + "/robots.txt"));
 				}
+				Assert.Equal("3/3", State(other + "/missing.html"));
 				for (int page = 1; page <= 10; page++)
 				{
 					Assert.Equal("2/0", State(site + "/p" + page + ".html"));

@@ -151,8 +151,8 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 	}
 
 	/// <summary>
-	/// Unlike FindOrCreateHost, a miss here neither creates a row nor adds the result to the cache.
-	/// It returns null when FindHost yields no row.
+	/// Unlike FindOrCreateHost, a miss here creates no row; a host found in the database is added
+	/// to the cache. It returns null when FindHost yields no row.
 	/// </summary>
 	public Host this[string fullName] {
 		get {
@@ -175,6 +175,7 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 							((int)reader["pending"]!=0),
 							LoadSettings(fullName)
 						);
+						AddHostToCache(host);
 					}
 					dataProvider.TerminateReader(reader);
 					return host;
