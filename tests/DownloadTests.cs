@@ -52,6 +52,7 @@ namespace Crawler.Tests
 		{
 			string request;
 			HttpResponse response = Exchange("HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nTransfer-Encoding: chunked\r\n" +
+				"Date: sun, 06 NOV 1994 08:49:37 GMT\r\n" +
 				"Unknown-Header: ignored\r\n\r\n5; name=value\r\nHello\r\n7\r\n, world\r\n0\r\nTrailer: x\r\n\r\n", new Uri("http://referer.example/"), out request);
 
 			Assert.StartsWith("GET /page?x=1 HTTP/1.1\r\n", request);
@@ -62,6 +63,7 @@ namespace Crawler.Tests
 			Assert.Equal("text/html", response.Headers.ContentType.FullMediaType);
 			Assert.Equal("utf-8", response.Headers.ContentType.Encoding);
 			Assert.Equal("Hello, world", response.Body);
+			Assert.Equal("Sun, 06 Nov 1994 08:49:37 GMT", response.Headers.Date.Value);
 		}
 
 		[Fact]
@@ -71,6 +73,7 @@ namespace Crawler.Tests
 			HttpResponse missing = Exchange("HTTP/1.0 404 Not Found\r\nContent-Length: 4\r\n\r\nnopeEXTRA", null, out request);
 			Assert.Equal(404, missing.StatusCode);
 			Assert.Equal("nope", missing.Body);
+			Assert.Equal("Content-Length: 4", missing.Headers.ContentLength.ToString());
 			Assert.DoesNotContain("Referer", request);
 
 			HttpResponse closed = Exchange("HTTP/1.0 200 OK\r\n\r\nuntil the end", null, out request);

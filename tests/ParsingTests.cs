@@ -44,12 +44,23 @@ namespace Crawler.Tests
 		public void RobotsTxtRulesApplyToUsOnly()
 		{
 			ParsedUrlFilterRules rules = Run<ParsedUrlFilterRules>("RobotsTxtParser", "ParsedUrlFilterRules", Document("http://site.example/robots.txt",
-				"User-agent: other\nDisallow: /\n\nUser-agent: *\nDisallow: /private # not for robots\r\nAllow: /private/open\nDisallow: /%7euser\n")).Single();
+				"User-agent: other\nDisallow: /\n\nuser-agent: *\nallow: /private/open\nDisallow: /private # not for robots\r\nDISALLOW: /%7euser\n")).Single();
 			Assert.Equal(new Uri("http://site.example/robots.txt"), rules.Source);
 			Assert.Equal(3, rules.Count);
 			Assert.False(rules.Match(new Uri("http://site.example/private/x.html")));
+			Assert.True(rules.Match(new Uri("http://site.example/private/open/x.html")));
 			Assert.False(rules.Match(new Uri("http://site.example/~user/x")));
 			Assert.True(rules.Match(new Uri("http://site.example/index.html")));
+		}
+
+		[Fact]
+		public void HostExclusionRulesReadRecordsWithCommentsToTheEnd()
+		{
+			HostExclusionRules exclusion = new HostExclusionRules();
+			exclusion.BuildExclusionTree("# rules\nUser-agent: * # all\nDisallow: /private # last line");
+			Assert.Equal(1, exclusion.Rules.Count);
+			Assert.False(exclusion.Rules.Match(new Uri("http://site.example/private/x.html")));
+			Assert.True(exclusion.Rules.Match(new Uri("http://site.example/index.html")));
 		}
 
 		[Theory]

@@ -45,6 +45,10 @@ namespace Crawler.Tests
 			Host www = secondary.FindOrCreateHost("http://www.other.example", out existing);
 			Assert.Same(www, secondary["http://ftp.other.example"]);
 			Assert.Same(www, secondary[www.Id]);
+			// A name directly under a two-part country suffix is a host of its own.
+			Host one = secondary.FindOrCreateHost("http://one.co.uk", out existing);
+			Assert.NotSame(one, secondary.FindOrCreateHost("http://two.co.uk", out existing));
+			Assert.Same(one, secondary["http://www.one.co.uk"]);
 		}
 
 		[Fact]

@@ -87,6 +87,25 @@ namespace Crawler.Tests
 		}
 
 		[Fact]
+		public void JoinedFilterRulesKeepEveryRuleInTheOrderOfItsPosition()
+		{
+			// Joined rules go in front of the held ones at First, behind them at RobotsTxt and Last.
+			UrlFilterRules held = new UrlFilterRules(true);
+			held.Add(new SimpleUrlFilterRule(true, "/a", FilterRulePosition.First));
+			held.Add(new SimpleUrlFilterRule(false, "/b", FilterRulePosition.RobotsTxt));
+			held.Add(new SimpleUrlFilterRule(true, "/c", FilterRulePosition.Last));
+			UrlFilterRules joined = new UrlFilterRules(true);
+			joined.Add(new SimpleUrlFilterRule(false, "/a", FilterRulePosition.First));
+			joined.Add(new SimpleUrlFilterRule(true, "/b", FilterRulePosition.RobotsTxt));
+			joined.Add(new SimpleUrlFilterRule(false, "/c", FilterRulePosition.Last));
+			held.AddRange(joined);
+			Assert.Equal(6, held.Count);
+			Assert.False(held.Match(new Uri("http://site.example/a")));
+			Assert.False(held.Match(new Uri("http://site.example/b")));
+			Assert.True(held.Match(new Uri("http://site.example/c")));
+		}
+
+		[Fact]
 		public void LoadBalancerHandsOutFreeSlotsHighPriorityFirstAndPausesAfterDownloads()
 		{
 			Topology topology = TopologyTests.Build(

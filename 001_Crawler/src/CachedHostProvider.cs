@@ -48,13 +48,17 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 			"listQueuedHosts",
 			new ParameterCollection()
 		);
-		while(reader.Read()) {
-			int id=(int)reader["id"];
-			string host=(string)reader["host"];
-			Host h=new Host(id,new Uri(host),((int)reader["pending"]!=0),LoadSettings(host));
-			AddHostToCache(h);
+		try {
+			while(reader.Read()) {
+				int id=(int)reader["id"];
+				string host=(string)reader["host"];
+				Host h=new Host(id,new Uri(host),((int)reader["pending"]!=0),LoadSettings(host));
+				AddHostToCache(h);
+			}
 		}
-		dataProvider.TerminateReader(reader);
+		finally {
+			dataProvider.TerminateReader(reader);
+		}
 	}
 
 	/// <summary>
@@ -77,15 +81,19 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 			"GetHostSettings",
 			paramCollection
 		);
-		if(reader.Read()) {
-			MemoryStream stream=new MemoryStream((byte[])reader["settings"]);
-			BinaryFormatter bFormatter=new BinaryFormatter();
-			settings=(HostSettings)bFormatter.Deserialize(stream);
+		try {
+			if(reader.Read()) {
+				MemoryStream stream=new MemoryStream((byte[])reader["settings"]);
+				BinaryFormatter bFormatter=new BinaryFormatter();
+				settings=(HostSettings)bFormatter.Deserialize(stream);
+			}
+			else {
+				settings=new HostSettings();
+			}
 		}
-		else {
-			settings=new HostSettings();
+		finally {
+			dataProvider.TerminateReader(reader);
 		}
-		dataProvider.TerminateReader(reader);
 		return settings;
 	}
 
@@ -207,11 +215,12 @@ internal class CachedHostProvider: AutoDisposingProvider, IHostProvider {
 	}
 
 	/// <summary>
-	/// Returns the dictionary's live Values view, so it reflects later changes to the cache.
+	/// Returns a copy of the cached hosts taken under the lock, so later changes to the cache
+	/// don't reach a caller that enumerates it.
 	/// </summary>
 	public ICollection<Host> GetActiveHosts() {
 		lock(this) {
-			return activeHostsById.Values;
+			return new List<Host>(activeHostsById.Values);
 		}
 	}
 

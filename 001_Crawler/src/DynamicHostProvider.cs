@@ -68,11 +68,11 @@ namespace Crawler
 			{
 				try
 				{
-					// Going below zero raises InvalidOperationException, and so does decrementing
-					// a host with no entry.
-					if (--scheduledUrlCount[hostId] < 0) throw new KeyNotFoundException();
+					// Going below zero raises InvalidOperationException and leaves the count at zero,
+					// and so does decrementing a host with no entry.
+					if (scheduledUrlCount[hostId] <= 0) throw new KeyNotFoundException();
 
-					return scheduledUrlCount[hostId];
+					return --scheduledUrlCount[hostId];
 				}
 				catch (KeyNotFoundException)
 				{
@@ -122,9 +122,9 @@ namespace Crawler
 			{
 				try
 				{
-					if (--processedDocuments[hostId] < 0) throw new KeyNotFoundException();
+					if (processedDocuments[hostId] <= 0) throw new KeyNotFoundException();
 
-					return processedDocuments[hostId];
+					return --processedDocuments[hostId];
 				}
 				catch (KeyNotFoundException)
 				{

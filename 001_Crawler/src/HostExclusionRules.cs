@@ -6,6 +6,19 @@ namespace Crawler
 {
 	class HostExclusionRules
 	{
+		UrlFilterRules rules = new UrlFilterRules(true);
+
+		/// <summary>
+		/// The disallow rules of the records for all agents or for us.
+		/// </summary>
+		public UrlFilterRules Rules
+		{
+			get
+			{
+				return rules;
+			}
+		}
+
 		bool SkipComment(string data, int p0, ref int p2)
 		{
 			int p1 = 0;
@@ -21,7 +34,6 @@ namespace Crawler
 			int p3 = 0;
 			int p4 = 0;
 			int p5 = 0;
-			int p6 = 0;
 
 			// Blank lines and "#" comment lines before a field are skipped by recursing from the
 			// next line. The field must then be followed by ':', a non-empty token, and a comment
@@ -39,7 +51,7 @@ namespace Crawler
 				PrologParserServices.GetToken(ref fieldData, data, p3, ref p4) &&
 				PrologParserServices.SkipOptionalSpaces(data, p4, ref p5) &&
 				(
-					SkipComment(data, p5, ref p6) ||
+					SkipComment(data, p5, ref p7) ||
 					PrologParserServices.SkipLinefeed(data, p5, ref p7));
 		}
 
@@ -119,7 +131,7 @@ namespace Crawler
 			{
 				foreach (string rule in rules)
 				{
-					Uri url = new Uri(rule);
+					this.rules.Add(new SimpleUrlFilterRule(false, rule, FilterRulePosition.RobotsTxt));
 				}
 			}
 		}

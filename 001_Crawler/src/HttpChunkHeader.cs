@@ -16,7 +16,7 @@ namespace Crawler
 		{
 			chunkRegex = new Regex(
 				string.Format(
-					@"^({0})((?:;\s+{1})*)$",
+					@"^({0})((?:;\s*{1})*)$",
 					HttpRegex.HttpToken,
 					HttpRegex.HttpParameter),
 				RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant);

@@ -49,9 +49,9 @@ namespace Crawler
         /// </summary>
         public override string ToString()
         {
-            // Only the name is returned, not the value, and it is null when the default
-            // constructor was used.
-            return this.name;
+            // "Name: value"; a header built with the default constructor has no name, so only the
+            // value is returned.
+            return this.name != null ? this.name + ": " + this.Value : this.Value;
         }
     }
 }

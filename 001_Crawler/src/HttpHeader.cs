@@ -594,9 +594,8 @@ namespace Crawler
 		{
 			string abbr = month.Substring(0, 3);
 
-			// Returns a month from 1 to 12. The lookup is case-sensitive, so "nov" gives 0, and
-			// DateTime then throws.
-			return Array.IndexOf(months, abbr) + 1;
+			// Returns a month from 1 to 12, ignoring case as the date patterns do.
+			return Array.FindIndex(months, m => m.Equals(abbr, StringComparison.OrdinalIgnoreCase)) + 1;
 		}
 
 		public override string Value
@@ -617,8 +616,9 @@ namespace Crawler
 				{
 					day = int.Parse(match.Groups[1].Value);
 					month = GetMonth(match.Groups[2].Value);
-					// A two-digit year is used exactly as written: "94" becomes year 94, not 1994.
+					// A two-digit year of the RFC 850 form: "94" becomes 1994, "05" 2005.
 					year = int.Parse(match.Groups[3].Value);
+					if (year < 100) year += year < 50 ? 2000 : 1900;
 					hour = int.Parse(match.Groups[4].Value);
 					minute = int.Parse(match.Groups[5].Value);
 					second = int.Parse(match.Groups[6].Value);
@@ -664,8 +664,8 @@ namespace Crawler
 		{
 			set
 			{
-				// Only the host name is stored; the port is left off the header.
-				host = value.Host;
+				// The host name, with the port when it is not the scheme's default.
+				host = value.Authority;
 			}
 		}
 

@@ -15,8 +15,8 @@ internal static class HttpRegex {
 		HttpSeparator="[ \\(\\)\\<\\>\\{\\}\\[\\]\\@\\,\\;\\:\\\\\\/\\?\\=\\t\\x22]";
 		// Excludes separators, controls, space, the double quote and anything above 0x7e.
 		HttpToken="[^\\(\\)\\<\\>\\[\\]\\{\\}\\,\\;\\:\\\\\\/\\@\\?\\=\\t\\x00-\\x20\\x22\\u007f-\\uffff]+";
-		HttpQuotedString="\\x22(?:[\\x20-\\x21\\x23-\\x7e]|\\\\\\x00-\\x7f)*\\x22";
-		HttpComment="\\((?:[^\\x00-\\x19\\x27\\x28\\u007f-\\uffff]|\\\\\\x00-\\x7f)*\\)";
+		HttpQuotedString="\\x22(?:[\\x20-\\x21\\x23-\\x7e]|\\\\[\\x00-\\x7f])*\\x22";
+		HttpComment="\\((?:[^\\x00-\\x19\\x28\\x29\\u007f-\\uffff]|\\\\[\\x00-\\x7f])*\\)";
 		// Token=token or token="quoted", for example charset=utf-8.
 		HttpParameter=string.Format("{0}=(?:{0}|{1})",HttpToken,HttpQuotedString);
 	}

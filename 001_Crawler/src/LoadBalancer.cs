@@ -89,10 +89,10 @@ namespace Crawler
             p.MaxThreadCount = MaxThreadCount;
             p.WaitBetweenRequests = WaitBetweenRequests;
 
-            lock (propertyLock)
+            lock (this)
             {
-                // Copied under the lock so the sheet holds a snapshot rather than the live
-                // dictionary.
+                // Copied under the lock its writers hold, so the sheet holds a snapshot rather
+                // than the live dictionary.
                 p.Hosts = new List<HostLoadInfo>(hosts.Values);
             }
         }
@@ -108,9 +108,9 @@ namespace Crawler
 			lock (this)
 			{
 				// Frees every entry whose time has come in one pass, one slot each, so entries
-				// sharing a timestamp all fire together; the loop assumes the queue is non-empty,
-				// which holds because the timer is armed only when it is.
-				do 
+				// sharing a timestamp all fire together; a tick that finds none due frees nothing,
+				// since a queue change may have re-armed the timer after an earlier tick drained them.
+				while (!waiting.IsEmpty && waiting.Peek().First<=DateTime.Now)
 				{
 					//get a host from the waiting queue and update that host's load info
 					int hostId = waiting.Pop().Second;
@@ -121,7 +121,7 @@ namespace Crawler
 					if (!downloadableHosts.Contains(hostId))
 						downloadableHosts.Add(hostId);
 					
-				} while (!waiting.IsEmpty && waiting.Peek().First<=DateTime.Now);
+				}
 			
 				SetTimer();
 			

@@ -100,6 +100,7 @@ namespace Crawler
 		{
 			if (data.Length <= p0)
 			{
+				p1 = p0;
 				return true;
 			}
 
@@ -122,6 +123,7 @@ namespace Crawler
 
 			if (p0 >= data.Length)
 			{
+				p1 = p0;
 				return true;
 			}
 

@@ -11,8 +11,8 @@ namespace Crawler
         /// <summary>
         /// Everything after a # is a comment and is excluded from the captured value.
         /// </summary>
-        private readonly Regex UserAgentRegex = new Regex("^User-agent:\\s*(?<agent>.*?)(\\s*#.*)?$", RegexOptions.Compiled);
-        private readonly Regex RuleRegex = new Regex("^(?<sign>Disallow|Allow):\\s*(?<path>.*?)(\\s*#.*)?$", RegexOptions.Compiled);
+        private readonly Regex UserAgentRegex = new Regex("^User-agent:\\s*(?<agent>.*?)(\\s*#.*)?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private readonly Regex RuleRegex = new Regex("^(?<sign>Disallow|Allow):\\s*(?<path>.*?)(\\s*#.*)?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         protected override IList<ParsedUrlFilterRules> Filter(HttpDocument data)
         {
@@ -43,7 +43,7 @@ namespace Crawler
                 {
                     string ruleSign = ruleMatch.Groups["sign"].Value;
 
-                    bool allow = ruleSign == "Allow";
+                    bool allow = ruleSign.Equals("Allow", StringComparison.OrdinalIgnoreCase);
                     string path = UrlTools.DecodeExceptPer(ruleMatch.Groups["path"].Value);
 
                     // Rules keep file order; an Allow and a Disallow both become entries with

@@ -19,9 +19,10 @@ internal class SecondaryHostProvider : CachedHostProvider {
 	}
 
 	protected override string GetCacheKeyForHostName(string hostName) {
+		// A name directly under a two-part country suffix such as co.uk is kept whole.
 		return Regex.Replace(
 			hostName,
-			@"^[a-z]+:/*(([a-z0-9\-]+\.)+)[a-z0-9\-]+\.[a-z0-9\-]+(\:\d+)?$",
+			@"^[a-z]+:/*(([a-z0-9\-]+\.)+)(?!(?:co|com|net|org|ac|edu|gov)\.[a-z]{2}(?:\:\d+)?$)[a-z0-9\-]+\.(?:(?:co|com|net|org|ac|edu|gov)\.)?[a-z0-9\-]+(\:\d+)?$",
 			RemoveTertiaryDomain,
 			RegexOptions.Compiled|RegexOptions.CultureInvariant|RegexOptions.IgnoreCase
 		);

@@ -185,16 +185,20 @@ namespace Crawler
 		public void AddRange(UrlFilterRules newRules)
 		{
 			List<UrlFilterRule> joinedRules = new List<UrlFilterRule>();
-			List<UrlFilterRule>.Enumerator current;
-			List<UrlFilterRule>.Enumerator newCurrent;
-			List<UrlFilterRule>.Enumerator asideCurrent;
-			List<UrlFilterRule>.Enumerator throughCurrent;
+			// Boxed enumerators, so that aside and through advance the ones they stand for; each
+			// stays on the first rule not yet joined, which is null at the end of its list.
+			IEnumerator<UrlFilterRule> current;
+			IEnumerator<UrlFilterRule> newCurrent;
+			IEnumerator<UrlFilterRule> asideCurrent;
+			IEnumerator<UrlFilterRule> throughCurrent;
 			FilterRulePosition position;
 
 			lock (this)
 			{
 				current = rules.GetEnumerator();
+				current.MoveNext();
 				newCurrent = newRules.rules.GetEnumerator();
+				newCurrent.MoveNext();
 
 				for (position = FilterRulePosition.First;
 					 (int)position < after.Length;
@@ -211,16 +215,18 @@ namespace Crawler
 						throughCurrent = current;
 					}
 
-					while (asideCurrent.MoveNext() &&
+					while (asideCurrent.Current != null &&
 						asideCurrent.Current.Position == position)
 					{
 						joinedRules.Add(asideCurrent.Current);
+						asideCurrent.MoveNext();
 					}
 												
-					while (throughCurrent.MoveNext() &&
+					while (throughCurrent.Current != null &&
 							throughCurrent.Current.Position == position)
 					{
 						joinedRules.Add(throughCurrent.Current);
+						throughCurrent.MoveNext();
 					}
 				}
 
