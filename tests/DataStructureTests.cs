@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DataStructures;
@@ -38,6 +39,14 @@ namespace Crawler.Tests
 			Assert.Equal(1, tree.GetMinimumKey());
 			Assert.Equal("replaced", tree.GetMaximumKeyData());
 			tree.Validate();
+
+			tree.Add(3, "three");
+			RedBlackNode<int, string> root;
+			Assert.True(tree.Find(2, out root));
+			List<int> descending = new List<int>();
+			foreach (RedBlackNode<int, string> node in new RedBlackTree<int, string>.DescendingTraversal<int, string>(root))
+				descending.Add(node.Key);
+			Assert.Equal(new[] { 3, 2, 1 }, descending);
 		}
 
 		[Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -90,6 +92,46 @@ namespace Crawler.Tests
 			GenericComponent counter;
 			Assert.True(topology.Components.TryGetFirstValue("generatorCounter", out counter));
 			Assert.Equal("uriProvider", counter.GetProviders().Single().Name);
+		}
+
+		private class SuspendingComponent : GenericThreadedComponent
+		{
+			protected override void Execute()
+			{
+				RequestSuspend();
+			}
+		}
+
+		[Fact]
+		public void RequestSuspendEndsTheThreadWithItsEndNotification()
+		{
+			SuspendingComponent component = new SuspendingComponent();
+			component.FrameworkInternalName = "suspending";
+			ManualResetEvent ended = new ManualResetEvent(false);
+			component.ThreadTermination += delegate { ended.Set(); };
+			component.Start();
+			Assert.True(ended.WaitOne(5000));
+		}
+
+		private class AttributedBase
+		{
+			[InputProperty("in")]
+			protected virtual Uri In { get; set; }
+			[InputProperty("hidden")]
+			private Uri Hidden { get; set; }
+		}
+
+		private class AttributedDerived : AttributedBase
+		{
+			protected override Uri In { get; set; }
+			public Uri Hidden { get; set; }
+		}
+
+		[Fact]
+		public void AttributesOfNonPublicBasePropertiesAreFound()
+		{
+			string[] names = ReflectionServices.GetMembersWithAttribute(new AttributedDerived(), typeof(InputPropertyAttribute)).Select(member => member.Name).ToArray();
+			Assert.Contains("In", names);
 		}
 
 		[Fact]
@@ -249,6 +291,36 @@ namespace Crawler.Tests
 			Assert.Equal(welcome.ReplyAddress, received.ReplyAddress);
 			Assert.Equal(2, ((Uri[]) transmitter.Deserialize(stream)).Length);
 			Assert.Throws<EndOfStreamException>(() => transmitter.Deserialize(stream));
+		}
+
+		[Fact]
+		public void CombiningSenderSendsItsPartialBatchWhenDisposedAfterStopping()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Topology topology = TopologyTests.Build("<Component id='batcher' type='Crawler.CombiningNetworkUriSender'><Input connector='reference:uris' />" +
+				"<Output connector='tcp://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/' /></Component>", "<Connector id='uris' type='System.Uri, System' />");
+			topology.Start();
+			Connector<Uri> uris = TopologyTests.Queue<Uri>(topology, "uris");
+			uris.Produce(new Uri("http://a.example/"));
+			uris.Produce(new Uri("http://b.example/"));
+			while (uris.OccupiedSlots > 0)
+				Thread.Sleep(50);
+			Thread.Sleep(200);
+			GenericComponent batcher;
+			Assert.True(topology.Components.TryGetFirstValue("batcher", out batcher));
+			batcher.Suspend();
+			batcher.Dispose();
+
+			Assert.True(listener.Pending());
+			using (TcpClient client = listener.AcceptTcpClient())
+			{
+				NetworkTransmitter transmitter = new NetworkTransmitter();
+				Assert.IsType<WelcomeMessage>(transmitter.Deserialize(client.GetStream()));
+				Assert.Equal(2, ((Uri[]) transmitter.Deserialize(client.GetStream())).Length);
+			}
+			listener.Stop();
+			TopologyTests.Shutdown(topology);
 		}
 	}
 

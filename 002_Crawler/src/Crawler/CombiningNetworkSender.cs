@@ -57,6 +57,20 @@ namespace Crawler
 
         public override void Dispose()
         {
+            // Items of a partial batch are sent before the sender closes, once the component has
+            // stopped; the Dispose that follows Execute at start, while it runs, keeps them for
+            // the next batch.
+            lock (this.items)
+            {
+                if (this.elements > 0 && this.sender != null && componentThreadState != ComponentThreadState.Running)
+                {
+                    T[] rest = new T[this.elements];
+                    Array.Copy(this.items, rest, this.elements);
+                    this.sender.Send(rest);
+                    this.elements = 0;
+                }
+            }
+
             if (this.sender != null)
             {
                 this.sender.Dispose();

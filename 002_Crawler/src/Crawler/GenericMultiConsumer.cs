@@ -76,6 +76,8 @@ namespace Crawler
             // callbacks, so Consume may run concurrently for different connectors.
             lock (activeConnectors)
             {
+                // A restart arms every connector anew, so entries left from the last run go.
+                activeConnectors.Clear();
                 foreach (IInputConnector<T> connector in GetInputConnectors())
                 {
                     activeConnectors.Add(connector);

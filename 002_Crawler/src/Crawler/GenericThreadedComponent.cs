@@ -57,11 +57,13 @@ namespace Crawler
                 }
                 catch (ThreadAbortException)
                 {
-                    // Do nothing, but allow Dispose to be called.
+                    // The abort of RequestSuspend ends here, so the end notification and Dispose
+                    // still run.
                     componentThread = null;
+                    Thread.ResetAbort ();
                 }
 
-                // Reached after an abort too, since the abort is caught above; if a handler or
+                // Reached after an abort too, since the abort is reset above; if a handler or
                 // Execute throws anything else, only Dispose runs.
                 if (endingDelegate != null)
                 {

@@ -65,8 +65,17 @@ namespace Crawler
 		{
 			this.InternalName = "NetworkSender";
 			this.recipientLocator = uri;
-			// Connects at once, so a bad locator or unreachable host throws from the constructor.
-			Connect();
+			// Connects at once, so a bad locator or unreachable host throws from the constructor,
+			// after closing the socket it opened.
+			try
+			{
+				Connect();
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
 		}
 
 		/// <summary>

@@ -32,14 +32,20 @@ namespace Crawler
 			}
 
 			// Then the entry assembly, then each assembly it references directly; assemblies
-			// referenced only indirectly are not searched.
-			foundType = GetTypeFromAssembly(typeName, Assembly.GetEntryAssembly().GetName());
+			// referenced only indirectly are not searched. Without an entry assembly, as under a
+			// test runner, the type is reported missing.
+			Assembly entryAssembly = Assembly.GetEntryAssembly();
+			if (entryAssembly == null)
+			{
+				throw new CrawlerException(string.Format("Unable to load type {0}.", typeName));
+			}
+			foundType = GetTypeFromAssembly(typeName, entryAssembly.GetName());
 			if (foundType != null)
 			{
 				return foundType;
 			}
 
-			foreach (AssemblyName assemblyName in Assembly.GetEntryAssembly().GetReferencedAssemblies())
+			foreach (AssemblyName assemblyName in entryAssembly.GetReferencedAssemblies())
 			{
 				foundType = GetTypeFromAssembly(typeName, assemblyName);
 				if (foundType != null)
@@ -290,10 +296,10 @@ namespace Crawler
 				// when the property is write-only.
 				if (propertyInfo.CanRead)
 				{
-					MethodInfo methodInfo = otherPropertyInfo.GetGetMethod();
+					MethodInfo methodInfo = otherPropertyInfo.GetGetMethod(true);
 					if (methodInfo != null)
 					{
-						return AreParametersIdentical(propertyInfo.GetGetMethod().GetParameters(),
+						return AreParametersIdentical(propertyInfo.GetGetMethod(true).GetParameters(),
 							methodInfo.GetParameters());
 					}
 					else
@@ -303,10 +309,10 @@ namespace Crawler
 				}
 				if (propertyInfo.CanWrite)
 				{
-					MethodInfo methodInfo = otherPropertyInfo.GetSetMethod();
+					MethodInfo methodInfo = otherPropertyInfo.GetSetMethod(true);
 					if (methodInfo != null)
 					{
-						return AreParametersIdentical(propertyInfo.GetSetMethod().GetParameters(),
+						return AreParametersIdentical(propertyInfo.GetSetMethod(true).GetParameters(),
 							methodInfo.GetParameters());
 					}
 					else

@@ -135,8 +135,10 @@ namespace Crawler
 					else
 						throw new CrawlerException(String.Format("{0}, {1} or {1}[] expected, {2} received.", typeof (TransmissionMessage).ToString(), typeof (T).ToString(), transmittedObject.GetType().ToString()));
 
-					if (receiverQueue.Count > 0)
-						itemsAvailableEvent.Set();
+					// Tested and signalled under the lock, so a signal always stands for a queued item.
+					lock (receiverQueue)
+						if (receiverQueue.Count > 0)
+							itemsAvailableEvent.Set();
 				}
 			}
 			finally
@@ -153,10 +155,12 @@ namespace Crawler
 			T nextItem;
 			
 			lock (receiverQueue)
+			{
 				nextItem = receiverQueue.Dequeue();
 
-			if (receiverQueue.Count > 0)
-				itemsAvailableEvent.Set();
+				if (receiverQueue.Count > 0)
+					itemsAvailableEvent.Set();
+			}
 
 			return nextItem;
 		}

@@ -666,7 +666,7 @@ namespace DataStructures
             }
             public IEnumerator<RedBlackNode<TK, TV>> GetEnumerator()
             {
-                return root.GetAscendingOrder();
+                return root.GetDescendingOrder();
             }
         }
 
