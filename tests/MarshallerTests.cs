@@ -104,6 +104,25 @@ namespace Crawler.Tests
 					Thread.Sleep(500);
 					Assert.Equal(new[] { "http://www.example.com/b.html" }, again.Received);
 				}
+
+				// A connection with no readable message and one whose reply address is closed are
+				// refused; the marshaller goes on accepting.
+				int accepted = marshaller.Lines.Count(l => l.Contains("accepted"));
+				using (TcpClient garbage = new TcpClient("localhost", 9300))
+					garbage.GetStream().Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
+				marshaller.WaitFor(10, "inadequate identification");
+				TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+				closed.Start();
+				closed.Stop();
+				foreach (string reply in new[] { "?tcp://localhost:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/", "" })
+					using (NetworkSender sender = new NetworkSender())
+					{
+						sender.RemoteConnector = new Uri("tcp://localhost:9300/" + reply + "#" + Guid.NewGuid());
+						sender.Send(new Uri("http://localhost/registering"));
+						accepted++;
+						marshaller.WaitFor(10, line => marshaller.Lines.Count(l => l.Contains("accepted")) == accepted, "the welcome of a client after the refused ones");
+					}
+				marshaller.WaitFor(10, "unreachable");
 			}
 		}
 

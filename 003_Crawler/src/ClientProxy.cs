@@ -80,9 +80,9 @@ namespace Crawler
             {
                 this.client = client;
                 stream = client.GetStream();
+                this.replyClient = replyClient;
                 if (replyClient != null)
                 {
-                    this.replyClient = replyClient;
                     replyStream = replyClient.GetStream();
                 }
                 else replyStream = stream;
@@ -91,9 +91,9 @@ namespace Crawler
 
         public void CloseClient()
         {
-            if (client != null)
+            lock (this)
             {
-                lock (this)
+                if (client != null)
                 {
                     stream.Close();
                     client.Close();
@@ -104,9 +104,9 @@ namespace Crawler
 
         public void CloseReplyClient()
         {
-            if (replyClient != null)
+            lock (this)
             {
-                lock (this)
+                if (replyClient != null)
                 {
                     replyStream.Close();
                     replyClient.Close();

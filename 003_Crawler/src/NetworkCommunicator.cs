@@ -99,7 +99,10 @@ namespace Crawler
                 TcpClient tcpClient = listener.AcceptTcpClient();
                 NetworkStream stream = tcpClient.GetStream();
                 NetworkTransmitter transmitter = new NetworkTransmitter();
-                object message = transmitter.Deserialize(stream);
+                object message;
+                // An unreadable message is refused below like any other that is no welcome.
+                try { message = transmitter.Deserialize(stream); }
+                catch (Exception) { message = null; }
 
                 if (message is WelcomeMessage)
                 {
@@ -112,13 +115,26 @@ namespace Crawler
                     {
                         // Initializing an extra, separate stream for sending data to the client.
                         replyClient = new TcpClient();
-                        replyClient.Connect(welcomeMessage.ReplyAddress.Host, welcomeMessage.ReplyAddress.Port);
+                        try
+                        {
+                            replyClient.Connect(welcomeMessage.ReplyAddress.Host, welcomeMessage.ReplyAddress.Port);
 
-                        // Sending OK signal.
-                        WelcomeMessage okMessage = new WelcomeMessage();
-                        okMessage.ConnectionIdentifier = welcomeMessage.ConnectionIdentifier;
-                        okMessage.ReplyAddress = null;
-                        transmitter.Serialize(replyClient.GetStream(), okMessage);
+                            // Sending OK signal.
+                            WelcomeMessage okMessage = new WelcomeMessage();
+                            okMessage.ConnectionIdentifier = welcomeMessage.ConnectionIdentifier;
+                            okMessage.ReplyAddress = null;
+                            transmitter.Serialize(replyClient.GetStream(), okMessage);
+                        }
+                        catch (Exception)
+                        {
+                            // A reply address that cannot be reached closes the connection; the
+                            // loop goes on accepting.
+                            LogStatusMessage("Reply address {0} unreachable, connection closed.", welcomeMessage.ReplyAddress);
+                            replyClient.Close();
+                            stream.Close();
+                            tcpClient.Close();
+                            continue;
+                        }
                     }
 
                     ClientProxy<U> proxy;

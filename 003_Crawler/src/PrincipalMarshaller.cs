@@ -32,8 +32,8 @@ namespace Crawler {
                     XmlSerializer serializer = new XmlSerializer(typeof(DomainConstraints));
                     // Deserialization only fills the plain lists; AddConstraints must then build
                     // the lookup trees or every host is rejected.
-                    Stream input = new FileStream(value, FileMode.Open, FileAccess.Read);
-                    constraints = serializer.Deserialize(input) as DomainConstraints;
+                    using (Stream input = new FileStream(value, FileMode.Open, FileAccess.Read))
+                        constraints = serializer.Deserialize(input) as DomainConstraints;
                     constraints.AddConstraints();
                 } catch (Exception invalid) {
                     throw new CrawlerException(
@@ -74,13 +74,14 @@ namespace Crawler {
                 return false;
             }
             else if (!hostAliases.TryGetValue(hostname, out domain)) {
-                // A literal address is resolved in reverse and a name forward; a failed forward
-                // lookup rejects the link.
+                // A literal address is resolved in reverse and a name forward; a failed lookup
+                // rejects the link.
                 switch (Uri.CheckHostName(hostname)) {
                     case UriHostNameType.IPv4:
                     case UriHostNameType.IPv6:
                         address = IPAddress.Parse(hostname);
-                        entry = Dns.GetHostEntry(address);
+                        try { entry = Dns.GetHostEntry(address); }
+                        catch (System.Net.Sockets.SocketException) { return false; }
                         break;
                     case UriHostNameType.Dns:
                         try { entry = Dns.GetHostEntry(hostname); }

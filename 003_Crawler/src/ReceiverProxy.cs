@@ -52,8 +52,9 @@ namespace Crawler
                             receiverQueue.Enqueue(uri);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception error)
                     {
+                        LogStatusMessage("Connection closed: {0}", error.Message);
                         proxy.CloseClient();
                     }
                 }

@@ -55,18 +55,22 @@ namespace Crawler
 
         private void Send()
         {
-            if (proxy.ReplyClient != null)
+            // The worker thread and the timer both send; one batch at a time goes on the stream.
+            lock (transmitter)
             {
-                try
+                if (proxy.ReplyClient != null)
                 {
-                    LogStatusMessage("Sending {0} {1}(s) to {2}...",
-                        senderQueue.Count, typeof(T), proxy.ReplyClient.Client.RemoteEndPoint);
-                    transmitter.Serialize(proxy.ReplyStream, PrepareArrayToSend());
-                    senderTimer.Change(5000, Timeout.Infinite);
-                }
-                catch (Exception)
-                {
-                    proxy.CloseReplyClient();
+                    try
+                    {
+                        LogStatusMessage("Sending {0} {1}(s) to {2}...",
+                            senderQueue.Count, typeof(T), proxy.ReplyClient.Client.RemoteEndPoint);
+                        transmitter.Serialize(proxy.ReplyStream, PrepareArrayToSend());
+                        senderTimer.Change(5000, Timeout.Infinite);
+                    }
+                    catch (Exception)
+                    {
+                        proxy.CloseReplyClient();
+                    }
                 }
             }
         }
