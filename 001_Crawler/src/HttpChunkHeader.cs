@@ -62,12 +62,12 @@ namespace Crawler
 					if (m.Groups[2].Value != string.Empty)
 					{
 						string[] pairs = m.Groups[2].Value.Split(new char[]{';'}, StringSplitOptions.RemoveEmptyEntries);
-						foreach (string s in pairs)
+						foreach (string pair in pairs)
 						{
-							string s2 = s.Trim();
+							string extension = pair.Trim();
 							// Each extension is split at its first '='. A repeated extension name
 							// makes Add throw.
-							extensions.Add(s2.Substring(0, s2.IndexOf('=')), s2.Substring(s2.IndexOf('=') + 1));
+							extensions.Add(extension.Substring(0, extension.IndexOf('=')), extension.Substring(extension.IndexOf('=') + 1));
 						}
 					}
 				}

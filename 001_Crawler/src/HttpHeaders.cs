@@ -63,7 +63,7 @@ namespace Crawler
 		public void AutocastAddLast(HttpHeader header)
 		{
 			// Throws InvalidCastException if the header's runtime type is not T.
-			AddLast((T)(object)header);
+			AddLast((T)header);
 		}
 	}
 
@@ -536,16 +536,16 @@ namespace Crawler
 					string parametersString = match.Groups["parameters"].Value;
 					// Example: "; charset=utf-8; q=1" splits into "charset=utf-8" and "q=1".
 					string[] parametersAry = parametersString.Split(new char[1] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-					string tmp;
+					string trimmedParameter;
 
 					parameters.Clear();
 
 					foreach (string parameter in parametersAry)
 					{
-						tmp = parameter.Trim();
+						trimmedParameter = parameter.Trim();
 						// A repeated parameter name throws ArgumentException. Names are kept
 						// case-sensitive, so "Charset" is not picked up as the encoding.
-						parameters.Add(tmp.Substring(0, tmp.IndexOf('=')), tmp.Substring(tmp.IndexOf('=') + 1));
+						parameters.Add(trimmedParameter.Substring(0, trimmedParameter.IndexOf('=')), trimmedParameter.Substring(trimmedParameter.IndexOf('=') + 1));
 					}
 
 					// When no charset parameter is present, encoding is set to null.

@@ -144,13 +144,13 @@ namespace Crawler
 					//if this host isnt already keeping track of it, then create an info object for that host
 					if (!hosts.ContainsKey(value.HostId))
 					{
-                        HostLoadInfo info2 = new HostLoadInfo();
-                        info2.HostName = "Host name";
+                        HostLoadInfo newInfo = new HostLoadInfo();
+                        newInfo.HostName = "Host name";
                         // Limits are copied when the host is first seen; later changes to
                         // MaxThreadCount or WaitBetweenRequests do not reach existing hosts.
-                        info2.MaxThreadCount = MaxThreadCount;
-                        info2.WaitBetweenRequests = WaitBetweenRequests;
-                        hosts.Add(value.HostId, info2);
+                        newInfo.MaxThreadCount = MaxThreadCount;
+                        newInfo.WaitBetweenRequests = WaitBetweenRequests;
+                        hosts.Add(value.HostId, newInfo);
 					}
 					
 					// get the host information

@@ -18,9 +18,9 @@ namespace Crawler
 			List<Uri> links = new List<Uri>();
 
 			// Checking whether there's a <base> tag.
-			IEnumerator enumeratorOne = document.getElementsByTagName("base").GetEnumerator();
+			IEnumerator baseElements = document.getElementsByTagName("base").GetEnumerator();
 			// Only the first <base> element counts; any later ones are ignored.
-			IHTMLElement element = enumeratorOne.MoveNext() ? (IHTMLElement)enumeratorOne.Current : null;
+			IHTMLElement element = baseElements.MoveNext() ? (IHTMLElement)baseElements.Current : null;
 
 			if (element != null)
 			{
@@ -43,16 +43,16 @@ namespace Crawler
 			// Getting the href attributes from specific tags.
 			foreach (HtmlParser.TagAttribute tagAttribute in urlAttributes)
 			{
-				IEnumerator enumeratorTwo = document.getElementsByTagName(tagAttribute.TagName).GetEnumerator();
-				IHTMLElement elementTwo;
+				IEnumerator tagElements = document.getElementsByTagName(tagAttribute.TagName).GetEnumerator();
+				IHTMLElement tagElement;
 				object att;
 
 				try
 				{
-					while (enumeratorTwo.MoveNext())
+					while (tagElements.MoveNext())
 					{
-						elementTwo = (IHTMLElement)enumeratorTwo.Current;
-						att = elementTwo.getAttribute(tagAttribute.Attribute, 2);
+						tagElement = (IHTMLElement)tagElements.Current;
+						att = tagElement.getAttribute(tagAttribute.Attribute, 2);
 
 						if (att != null)
 						{
@@ -68,28 +68,28 @@ namespace Crawler
 				{
 					// COM enumerators may hold native resources, so they are released even if a
 					// cast throws.
-					IDisposable disposableTwo = enumeratorTwo as IDisposable;
-					if (disposableTwo != null) disposableTwo.Dispose();
+					IDisposable tagDisposable = tagElements as IDisposable;
+					if (tagDisposable != null) tagDisposable.Dispose();
 				}
 			}
 
 			// Getting redirects.
-			IEnumerator enumeratorThree = document.getElementsByTagName("meta").GetEnumerator();
-			IHTMLElement elementThree;
+			IEnumerator metaElements = document.getElementsByTagName("meta").GetEnumerator();
+			IHTMLElement metaElement;
 			object httpEquiv, content;
 
 			try
 			{
-				while (enumeratorThree.MoveNext())
+				while (metaElements.MoveNext())
 				{
-					elementThree = (IHTMLElement)enumeratorThree.Current;
+					metaElement = (IHTMLElement)metaElements.Current;
 					// MSHTML exposes the http-equiv attribute under the name "httpequiv".
-					httpEquiv = elementThree.getAttribute("httpequiv", 2);
+					httpEquiv = metaElement.getAttribute("httpequiv", 2);
 
 					// The comparison ignores case, so "Refresh" and "REFRESH" both match.
 					if (httpEquiv != null && httpEquiv.ToString().ToLower() == "refresh")
 					{
-						content = elementThree.getAttribute("content", 2);
+						content = metaElement.getAttribute("content", 2);
 
 						if (content != null)
 						{
@@ -104,8 +104,8 @@ namespace Crawler
 			}
 			finally
 			{
-				IDisposable disposableThree = enumeratorThree as IDisposable;
-				if (disposableThree != null) disposableThree.Dispose();
+				IDisposable metaDisposable = metaElements as IDisposable;
+				if (metaDisposable != null) metaDisposable.Dispose();
 			}
 
 			// Duplicates are not removed; a URL appears once for each place it occurs.

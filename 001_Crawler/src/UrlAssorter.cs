@@ -45,7 +45,7 @@ namespace Crawler
 		public UrlAssorter()
 		{
 			ThreadInitialization +=
-				new ThreadNotificationDelegate(UriCollector_ThreadInitialization);
+				new ThreadNotificationDelegate(UrlAssorter_ThreadInitialization);
 		}
 
 		/// <summary>
@@ -101,7 +101,7 @@ namespace Crawler
 		/// <summary>
 		/// Pops all existing queued groups when the component is loaded.
 		/// </summary>
-		private void UriCollector_ThreadInitialization(
+		private void UrlAssorter_ThreadInitialization(
 			GenericComponent component)
 		{
 			List<UrlGroup> urlGroups;

@@ -77,8 +77,8 @@ class UrlQueueProvider : AutoDisposingProvider, IUrlQueueProvider, IUrlQueueSize
 
 	public List<UrlGroup> ListHostQueueSizes() {
 		List<UrlGroup> result=new List<UrlGroup>();
-		foreach (KeyValuePair<int,UrlCounter> vk in queueSize) {
-			result.AddRange(vk.Value.GetUrlGroups(vk.Key));
+		foreach (KeyValuePair<int,UrlCounter> hostQueueSize in queueSize) {
+			result.AddRange(hostQueueSize.Value.GetUrlGroups(hostQueueSize.Key));
 		}
 		return result;
 	}

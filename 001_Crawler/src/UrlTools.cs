@@ -54,7 +54,6 @@ namespace Crawler
 		/// <returns>An escaped url.</returns>
 		static public string DecodeExceptPer(string url)
 		{
-			string input = url;
 			// In some situations, we know that %2f correspond with
 			// / preserved, but this is not necesary (just helps) so
 			// never mind it if we are not decoding correctly.
@@ -66,7 +65,7 @@ namespace Crawler
 				matchEvaluator = new MatchEvaluator(MatchEvaluatorDelegate);
 			}
 
-			return Regex.Replace(input, pattern, matchEvaluator,
+			return Regex.Replace(url, pattern, matchEvaluator,
 				RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 		}
 

@@ -65,7 +65,7 @@ namespace Crawler
                         LogStatusMessage("Sending {0} {1}(s) to {2}...",
                             senderQueue.Count, typeof(T), proxy.ReplyClient.Client.RemoteEndPoint);
                         transmitter.Serialize(proxy.ReplyStream, PrepareArrayToSend());
-                        senderTimer.Change(5000, Timeout.Infinite);
+                        senderTimer.Change(senderTimeout, Timeout.Infinite);
                     }
                     catch (Exception)
                     {
