@@ -118,9 +118,7 @@ namespace Crawler
         {
             if (components != null)
             {
-                String[] a = new String[components.Length];
-                Array.Copy(components, a, components.Length);
-                return String.Join(".", a);
+                return String.Join(".", components);
             }
             else return "";
         }

@@ -37,19 +37,17 @@ namespace Crawler
                         object obj = transmitter.Deserialize(proxy.Stream);
                         if (obj is TransmissionMessage)
                         {
-                            TransmissionMessage message = (TransmissionMessage)obj;
                         }
                         else if (obj is T[])
                         {
-                            T[] uriArray = (T[])obj;
+                            T[] items = (T[])obj;
                             LogStatusMessage("{0} {1}(s) have been received from {2}.",
-                                uriArray.Length, typeof(T), proxy.Client.Client.RemoteEndPoint);
-                            foreach (T uri in uriArray) receiverQueue.Enqueue(uri);
+                                items.Length, typeof(T), proxy.Client.Client.RemoteEndPoint);
+                            foreach (T item in items) receiverQueue.Enqueue(item);
                         }
                         else if (obj is T)
                         {
-                            T uri = (T)obj;
-                            receiverQueue.Enqueue(uri);
+                            receiverQueue.Enqueue((T)obj);
                         }
                     }
                     catch (Exception error)
