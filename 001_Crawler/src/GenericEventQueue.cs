@@ -48,17 +48,17 @@ internal class GenericEventQueue<SubjectType>: SimpleConsumer<Pair<TimeSpan,Subj
 	private void SetTimer() {
 		lock(this) {
 			while(!eventQueue.IsEmpty) {
-				Pair<DateTime,SubjectType> t=(Pair<DateTime,SubjectType>)eventQueue.Peek();
+				Pair<DateTime,SubjectType> entry=eventQueue.Peek();
 				// Overdue or due-now entries are emitted in this loop instead of arming the timer
 				// with a zero or negative interval.
-				TimeSpan elapseTime=t.First-DateTime.Now;
+				TimeSpan elapseTime=entry.First-DateTime.Now;
 				if(elapseTime<=TimeSpan.Zero) {
 					eventQueue.Pop();
 					// Produce runs while the lock is held.
-					queue_out.Produce(t.Second);
+					queue_out.Produce(entry.Second);
 				}
 				else {
-					nextEventSubject=t.Second;
+					nextEventSubject=entry.Second;
 					// elapseTime is positive here, which Timer.Interval requires.
 					timer.Interval=elapseTime.TotalMilliseconds;
 					timer.Enabled=true;

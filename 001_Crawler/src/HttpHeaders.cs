@@ -124,10 +124,10 @@ namespace Crawler
 		IEnumerator IEnumerable.GetEnumerator()
 		{
 			// FieldInfo iterator
-			foreach (FieldInfo firstInfo in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			foreach (FieldInfo fieldInfo in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
 			{
 				// HttpHeader iterator
-				foreach (HttpHeader header in (IEnumerable)(firstInfo.GetValue(this)))
+				foreach (HttpHeader header in (IEnumerable)(fieldInfo.GetValue(this)))
 				{
 					yield return header;
 				}
@@ -137,10 +137,10 @@ namespace Crawler
 		public IEnumerator<HttpHeader> GetEnumerator()
 		{
 			// FieldInfo iterator
-			foreach (FieldInfo firstInfo in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			foreach (FieldInfo fieldInfo in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
 			{
 				// HttpHeader iterator
-				foreach (HttpHeader header in (IEnumerable)(firstInfo.GetValue(this)))
+				foreach (HttpHeader header in (IEnumerable)(fieldInfo.GetValue(this)))
 				{
 					yield return header;
 				}

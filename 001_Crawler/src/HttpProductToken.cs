@@ -17,12 +17,12 @@ internal class HttpProductTokenCollection:LinkedList<HttpProductToken> {
 		// Each token is preceded by a space, and ToString(1, ...) drops the first one. For
 		// example, tokens "A/1" and "B" give "A/1 B". An empty list gives null.
 		if(Count>0) {
-			StringBuilder t=new StringBuilder();
-			foreach(HttpProductToken h in this) {
-				t.Append(' ');
-				t.Append(h.ToString());
+			StringBuilder text=new StringBuilder();
+			foreach(HttpProductToken token in this) {
+				text.Append(' ');
+				text.Append(token.ToString());
 			}
-			return t.ToString(1,t.Length-1);
+			return text.ToString(1,text.Length-1);
 		}
 		else return null;
 	}

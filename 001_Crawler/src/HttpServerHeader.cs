@@ -9,7 +9,7 @@ namespace Crawler
 
 		public HttpServerHeader() : base("Server") { }
 
-		public static new string GetName()
+		public static string GetName()
 		{
 			return "Server";
 		}

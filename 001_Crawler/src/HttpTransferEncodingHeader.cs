@@ -9,7 +9,7 @@ namespace Crawler
 
 		public HttpTransferEncodingHeader() : base("Transfer-Encoding") { }
 
-		public static new string GetName()
+		public static string GetName()
 		{
 			return "Transfer-Encoding";
 		}

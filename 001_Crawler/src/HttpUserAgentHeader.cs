@@ -9,7 +9,7 @@ namespace Crawler
 
 		public HttpUserAgentHeader() : base("User-Agent") { }
 
-		public static new string GetName()
+		public static string GetName()
 		{
 			return "User-Agent";
 		}

@@ -24,10 +24,10 @@ namespace Crawler
 			}
 			
 			result.UserAgent = new HttpUserAgentHeader();
-			HttpProductToken puta = new HttpProductToken();
-			puta.ProductName = ProductData.GetName();
-			puta.ProductVersion = ProductData.GetVersion();
-			result.UserAgent.UserAgents.AddFirst(puta);
+			HttpProductToken productToken = new HttpProductToken();
+			productToken.ProductName = ProductData.GetName();
+			productToken.ProductVersion = ProductData.GetVersion();
+			result.UserAgent.UserAgents.AddFirst(productToken);
 
 			result.Connection = new HttpConnectionHeader();
 			// Close overrides the header's Keep-Alive default, so each request uses its own
