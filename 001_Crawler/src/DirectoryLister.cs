@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace Crawler {
 ////////////////////////////////////////////////////////////////////////
@@ -18,10 +17,10 @@ internal class DirectoryLister {
 		FileInfo[] files=new DirectoryInfo(dir).GetFiles("*.*", SearchOption.AllDirectories);
 		Regex r=new Regex(pattern);
 		// The target file is overwritten, not appended to, and written as UTF-8.
-		using (TextWriter tW=new StreamWriter(toFile, false, Encoding.UTF8)) {
+		using (TextWriter writer=new StreamWriter(toFile, false, Encoding.UTF8)) {
 			foreach (FileInfo file in files)
 				if((file.Attributes&FileAttributes.Directory)==0 && r.IsMatch(file.Name))
-					tW.WriteLine(urlPrefix+PathEx.RelativePath(dir, file.FullName).Replace('\\','/'));
+					writer.WriteLine(urlPrefix+PathEx.RelativePath(dir, file.FullName).Replace('\\','/'));
 		}
 	}
 }
